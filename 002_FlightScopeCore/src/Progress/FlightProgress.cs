@@ -6,19 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-/// Where a position sits on the plan: which leg, how far along it, and how
-/// far off it (cross-track). AlongNm / LengthNm are the projection; CrossNm is
-/// the cross-track distance (NM) to that leg.
-public sealed record SegmentProjection(double AlongNm, double CrossNm, double LengthNm);
-
-/// Extra context for the flight-phase guess (distances to the plan ends and
-/// progress along the plan), all optional.
-public record PhaseContext(
-    double? DistOriginNm = null,
-    double? DistDestNm = null,
-    double? FlownNm = null,
-    double? RemainingNm = null);
-
 /// Pure plan-progress / ETA engine.
 public static partial class FlightProgress
 {
@@ -243,9 +230,9 @@ public static partial class FlightProgress
             CrossTrackNm = chosen.proj.CrossNm,
             OffRoute = chosen.proj.CrossNm > offRouteNm,
             NextFix = nextFix,
+            NextFixNm = nextFix == null ? null : DistanceNm(p, nextFix),
+            NextFixBearing = nextFix == null ? null : BearingDeg(p.Lat, p.Lng, nextFix.Lat, nextFix.Lng),
         };
-        result.NextFixNm = nextFix == null ? null : DistanceNm(p, nextFix);
-        result.NextFixBearing = nextFix == null ? null : BearingDeg(p.Lat, p.Lng, nextFix.Lat, nextFix.Lng);
         return result;
     }
 

@@ -53,3 +53,9 @@ public sealed class ProgressSummary
     /// </summary>
     public IReadOnlyList<Fix>? RemainingPath { get; init; }
 }
+
+/// <summary>One named point of the plan, in degrees.</summary>
+public sealed record Fix(string Name, double Lat, double Lng);
+
+/// <summary>Estimated arrival: the time of arrival and the time left until then.</summary>
+public sealed record Eta(DateTimeOffset Arrival, TimeSpan Left);
