@@ -11,17 +11,19 @@ public sealed class FlightScopeApi : IDisposable
     readonly HttpClient _http;
 
     // Honours FLIGHTSCOPE_API_BASE when it names an HTTPS Vercel-hosted
-    // origin, so a preview deployment can be used instead of production.
+    // origin, so a preview deployment can be used instead of production, or a
+    // loopback origin (http or https), such as the stand-in API on this machine.
     public static readonly Uri BaseUri = ResolveBase();
 
     static Uri ResolveBase()
     {
         var env = Environment.GetEnvironmentVariable("FLIGHTSCOPE_API_BASE");
-        // A variable that is missing, not absolute, not HTTPS or on another host falls back to the
-        // production origin.
+        // A variable that is missing, not absolute, neither loopback nor HTTPS, or on another host
+        // falls back to the production origin.
         if (Uri.TryCreate(env, UriKind.Absolute, out var uri) &&
-            uri.Scheme == Uri.UriSchemeHttps &&
-            uri.Host.EndsWith(".vercel.app", StringComparison.OrdinalIgnoreCase))
+            ((uri.IsLoopback && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)) ||
+             (uri.Scheme == Uri.UriSchemeHttps &&
+              uri.Host.EndsWith(".vercel.app", StringComparison.OrdinalIgnoreCase))))
         {
             // Keeps only the scheme, host and port of the override and appends "/api/", so any
             // path in the variable is dropped.
