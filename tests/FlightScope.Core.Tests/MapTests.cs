@@ -1,4 +1,7 @@
+using FlightScope.Core.Airports;
 using FlightScope.Core.Map;
+using Mapsui.Styles;
+using static FlightScope.Core.Tests.Mvt;
 
 namespace FlightScope.Core.Tests;
 
@@ -18,5 +21,22 @@ public class MapTests
             // Metres, not degrees: some coordinate lies far beyond ±180.
             Assert.Contains(features, f => Math.Abs(f.Extent!.MaxX) > 1_000_000 || Math.Abs(f.Extent.MinX) > 1_000_000);
         }
+    }
+
+    [Fact]
+    public void A_decoded_runway_and_taxiway_draw_the_airport_diagram()
+    {
+        var tile = Tile(Layer("aeroway",
+            new Feature(Line, Paths(false, [(1000, 2000), (3000, 2000)]), ("class", "runway"), ("ref", "10L/28R")),
+            new Feature(Line, Paths(false, [(1000, 2400), (3000, 2400)]), ("class", "taxiway"), ("ref", "A"))));
+        var map = new MapController();
+
+        map.SetDiagram(VectorTileAeroway.Decode(tile, 14, 2620, 6332));
+
+        Assert.Equal(3, map.Features("Diagram").Count); // casing, pavement and centreline
+        Assert.Single(map.Features("DiagramDetail"));
+        var labels = map.Features("DiagramLabelsNear").SelectMany(f => f.Styles.OfType<LabelStyle>().Select(l => l.GetLabelText(f)));
+        Assert.Contains("10L", labels);
+        Assert.Contains("28R", labels);
     }
 }
