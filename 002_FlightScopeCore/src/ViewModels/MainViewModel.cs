@@ -35,6 +35,7 @@ public sealed partial class MainViewModel : ObservableObject
     Dictionary<string, Livery> _liveries = [];
     Selection? _selection;
     (double Lat, double Lon)? _airportAt;
+    int _airportVersion;
     FeedStatus _feed;
     TimeSpan _wait = PollInterval;
     bool _viewQueued;
@@ -83,6 +84,13 @@ public sealed partial class MainViewModel : ObservableObject
     /// limit, a body that doesn't parse, or a timeout.</summary>
     static bool IsFailure(Exception e) =>
         e is HttpRequestException or RateLimitedException or System.Text.Json.JsonException or TaskCanceledException;
+
+    /// <summary>A call's data, or null when it failed.</summary>
+    static async Task<T?> TryGet<T>(Task<ApiResult<T>> call)
+    {
+        try { return (await call).Data; }
+        catch (Exception e) when (IsFailure(e)) { return default; }
+    }
 
     // ---- Jobs 1 and 2: sessions and the live feed ----
 
@@ -139,8 +147,8 @@ public sealed partial class MainViewModel : ObservableObject
                 _directory = directory.Data;
                 _directoryByIcao = new(StringComparer.OrdinalIgnoreCase);
                 foreach (var a in _directory) _directoryByIcao.TryAdd(a.Icao, a);
+                _session ??= sessions.Data.FirstOrDefault();
                 foreach (var s in sessions.Data) Sessions.Add(s);
-                _session ??= Sessions.FirstOrDefault();
             }
             if (_session is not { } session) return;
             var flights = _api.GetFlightsAsync(session.Id, ct);
@@ -218,49 +226,42 @@ public sealed partial class MainViewModel : ObservableObject
         Details = d;
         ShowTelemetry(d, flight);
 
-        var users = _api.GetUsersAsync(flight.UserId, default);
-        var plan = _api.GetFlightPlanAsync(session.Id, flightId, default);
-        var route = _api.GetRouteAsync(session.Id, flightId, default);
-        try
+        var usersCall = TryGet(_api.GetUsersAsync(flight.UserId, default));
+        var planCall = TryGet(_api.GetFlightPlanAsync(session.Id, flightId, default));
+        var routeCall = TryGet(_api.GetRouteAsync(session.Id, flightId, default));
+        if (await usersCall is not { } users)
         {
-            var u = (await users).Data.FirstOrDefault(x => x.UserId == flight.UserId);
+            d.Grade = "Unavailable";
+            d.Xp = d.Violations = d.Landings = "—";
+        }
+        else
+        {
+            var u = users.FirstOrDefault(x => x.UserId == flight.UserId);
             d.Grade = u is null ? "—" : $"Grade {u.Grade}";
             d.Xp = u is null ? "—" : $"{u.Xp:N0}";
             d.Violations = u is null ? "—" : $"{u.Violations:N0}";
             d.Landings = u is null ? "—" : $"{u.LandingCount:N0}";
         }
-        catch (Exception e) when (IsFailure(e))
-        {
-            d.Grade = "Unavailable";
-            d.Xp = d.Violations = d.Landings = "—";
-        }
-        try
-        {
-            var p = (await plan).Data;
-            var ends = PlanLogic.Ends(p, PlanLogic.Fixes(p));
-            d.Origin = ends.Origin?.Name ?? "—";
-            d.Destination = ends.Destination?.Name ?? "—";
-            d.OriginLabel = ends.Origin is null || ends.OriginIsAirport ? "From" : "From (waypoint)";
-            d.DestinationLabel = ends.Destination is null || ends.DestinationIsAirport ? "To" : "To (waypoint)";
-            d.RouteNote = ends.Origin is null ? "No flight plan filed." : "";
-            sel.Fixes = FlightProgress.FlattenPlan(p.FlightPlanItems ?? []);
-        }
-        catch (Exception e) when (IsFailure(e))
+        if (await planCall is not { } plan)
         {
             d.Origin = d.Destination = "Unavailable";
             d.RouteNote = "The flight plan could not be loaded.";
             sel.PlanFailed = true;
         }
-        try
+        else
         {
-            sel.Track = (await route).Data
-                .Select(r => new TrackPoint(r.Latitude, r.Longitude, r.Altitude, r.GroundSpeed, r.Date ?? ""))
-                .ToList();
+            var ends = PlanLogic.Ends(plan, PlanLogic.Fixes(plan));
+            d.Origin = ends.Origin?.Name ?? "—";
+            d.Destination = ends.Destination?.Name ?? "—";
+            d.OriginLabel = ends.Origin is null || ends.OriginIsAirport ? "From" : "From (waypoint)";
+            d.DestinationLabel = ends.Destination is null || ends.DestinationIsAirport ? "To" : "To (waypoint)";
+            d.RouteNote = ends.Origin is null ? "No flight plan filed." : "";
+            sel.Fixes = FlightProgress.FlattenPlan(plan.FlightPlanItems ?? []);
         }
-        catch (Exception e) when (IsFailure(e))
-        {
+        if (await routeCall is { } route)
+            sel.Track = route.Select(r => new TrackPoint(r.Latitude, r.Longitude, r.Altitude, r.GroundSpeed, r.Date ?? "")).ToList();
+        else
             d.EnRoute = "Unavailable";
-        }
         sel.Loaded = true;
         if (_selection != sel || !_byId.TryGetValue(flightId, out flight)) return;
         _map.SetRoute(
@@ -383,49 +384,52 @@ public sealed partial class MainViewModel : ObservableObject
     /// details, ATIS, controllers and traffic; the map flies there and marks it. Null closes it.</summary>
     public async Task OpenAirportAsync(string? icao)
     {
-        if (string.IsNullOrWhiteSpace(icao))
+        // The panel binds the airport's collections once, so the one AirportDetails is reused.
+        icao = icao?.Trim().ToUpperInvariant() ?? "";
+        var version = ++_airportVersion;
+        var a = Airport;
+        a.HasAirport = icao != "";
+        a.Icao = a.Name = icao;
+        a.Iata = a.Location = a.Features = a.AtcSummary = a.Atis = a.Note = "";
+        a.Elevation = a.Coordinates = a.Timezone = a.Frequencies = "—";
+        a.InboundCount = a.OutboundCount = "0";
+        a.InboundHeader = "Inbound";
+        a.OutboundHeader = "Outbound";
+        a.Atc.Clear();
+        a.Inbound.Clear();
+        a.Outbound.Clear();
+        var row = WorldAirports.FirstOrDefault(r => r.Icao == icao);
+        _airportAt = row?.Lat is { } rowLat && row.Lon is { } rowLon ? (rowLat, rowLon) : null;
+        if (icao == "")
         {
-            _airportAt = null;
-            Airport = new AirportDetails();
             DrawAirports();
             return;
         }
-        icao = icao.Trim().ToUpperInvariant();
-        var a = new AirportDetails { HasAirport = true, Icao = icao, Name = icao };
-        var row = WorldAirports.FirstOrDefault(r => r.Icao == icao);
-        _airportAt = row?.Lat is { } rowLat && row.Lon is { } rowLon ? (rowLat, rowLon) : null;
-        Airport = a;
         RefreshAirport();
 
-        var info = _api.GetAirportInfoAsync(icao, default);
-        var atis = _session is { } session ? _api.GetAtisAsync(session.Id, icao, default) : null;
-        try
-        {
-            var i = (await info).Data;
-            a.Iata = i.Iata ?? "";
-            a.Name = string.IsNullOrWhiteSpace(i.Name) ? icao : i.Name;
-            a.Location = AirportLogic.Location(i);
-            a.Elevation = $"{i.Elevation:N0} ft";
-            a.Coordinates = AirportLogic.Coordinates(i.Latitude, i.Longitude);
-            a.Timezone = string.IsNullOrWhiteSpace(i.Timezone) ? "—" : i.Timezone;
-            a.Features = AirportLogic.Features(i);
-            a.Frequencies = i.FrequenciesCount > 0 ? $"{i.FrequenciesCount:N0}" : "—";
-            if (Airport == a && (i.Latitude != 0 || i.Longitude != 0)) _airportAt = (i.Latitude, i.Longitude);
-        }
-        catch (Exception e) when (IsFailure(e))
+        var infoCall = TryGet(_api.GetAirportInfoAsync(icao, default));
+        var atisCall = _session is { } session ? TryGet(_api.GetAtisAsync(session.Id, icao, default)) : null;
+        var info = await infoCall;
+        // The API answers an airport without ATIS with no text.
+        var atis = atisCall is null ? null : await atisCall;
+        if (version != _airportVersion) return;
+        if (info is null)
         {
             a.Note = "Details of this airport can't be had right now.";
         }
-        try
+        else
         {
-            a.Atis = atis is null ? "" : (await atis).Data ?? "";
+            a.Iata = info.Iata ?? "";
+            a.Name = string.IsNullOrWhiteSpace(info.Name) ? icao : info.Name;
+            a.Location = AirportLogic.Location(info);
+            a.Elevation = $"{info.Elevation:N0} ft";
+            a.Coordinates = AirportLogic.Coordinates(info.Latitude, info.Longitude);
+            a.Timezone = string.IsNullOrWhiteSpace(info.Timezone) ? "—" : info.Timezone;
+            a.Features = AirportLogic.Features(info);
+            a.Frequencies = info.FrequenciesCount > 0 ? $"{info.FrequenciesCount:N0}" : "—";
+            if (info.Latitude != 0 || info.Longitude != 0) _airportAt = (info.Latitude, info.Longitude);
         }
-        catch (Exception e) when (IsFailure(e))
-        {
-            // The API answers an airport without ATIS with no text.
-            a.Atis = "";
-        }
-        if (Airport != a) return;
+        a.Atis = atis ?? "";
         RefreshAirport();
         if (_airportAt is { } at) _map.FlyTo(at.Lat, at.Lon);
         DrawAirports();
