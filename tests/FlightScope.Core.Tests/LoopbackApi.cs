@@ -14,7 +14,7 @@ namespace FlightScope.Core.Tests;
 /// <summary>
 /// The one loopback origin of the test run: FlightScopeApi reads FLIGHTSCOPE_API_BASE once per
 /// process, so it is set before any test runs. Answers come from <see cref="Results"/> inside the
-/// API's envelope; <see cref="Faults"/> turns a path into an HTTP error.
+/// API's envelope (errorCode 4 for a path it lacks); <see cref="Faults"/> turns a path into an HTTP error.
 /// </summary>
 static class LoopbackApi
 {
@@ -61,7 +61,7 @@ static class LoopbackApi
             else
             {
                 var found = Results.TryGetValue(path, out var result);
-                body = JsonSerializer.SerializeToUtf8Bytes(new { errorCode = found && result is not null ? 0 : 4, result }, Json);
+                body = JsonSerializer.SerializeToUtf8Bytes(new { errorCode = found ? 0 : 4, result }, Json);
             }
         }
         response.ContentType = "application/json";
