@@ -39,4 +39,20 @@ public class MapTests
         Assert.Contains("10L", labels);
         Assert.Contains("28R", labels);
     }
+
+    [Fact]
+    public void SetRoute_splits_the_track_into_band_runs_and_at_the_antimeridian()
+    {
+        var map = new MapController();
+
+        map.SetRoute([(0, 10, 0), (0, 11, 0), (0, 12, 1), (0, 13, 1), (0, 14, 2)], [(0, 10), (0, 14)]);
+        Assert.Equal([2, 3, 2], map.Features("Route").Select(CountPoints));
+        Assert.Single(map.Features("Plan"));
+
+        map.SetRoute([(0, 170, 3), (0, 179, 3), (0, -179, 3), (0, -170, 3)], [(0, 179), (0, -179)]);
+        Assert.Equal([2, 2], map.Features("Route").Select(CountPoints));
+        Assert.Empty(map.Features("Plan")); // one point each side of the antimeridian draws nothing
+
+        static int CountPoints(Mapsui.IFeature f) => ((Mapsui.Nts.GeometryFeature)f).Geometry!.NumPoints;
+    }
 }
