@@ -334,7 +334,7 @@ public sealed partial class MainViewModel : ObservableObject
             _ when p is { OffRoute: true } => $"Off the planned route by {p.CrossTrackNm:N0} nm.",
             _ => "",
         };
-        d.CruiseText = s.Profile is { } profile ? $"Cruise {profile.CruiseFt:N0} ft" : "";
+        d.CruiseText = s.Profile is { CruiseFt: > 0 } profile ? $"Cruise {profile.CruiseFt:N0} ft" : "";
         d.Profile = s.Profile;
     }
 
