@@ -215,9 +215,7 @@ public sealed partial class MainViewModel : ObservableObject
     {
         if (flightId is null || !_byId.TryGetValue(flightId, out var flight) || _session is not { } session)
         {
-            _selection = null;
-            _map.Select(null);
-            Details = new FlightDetails();
+            ClearSelection();
             return;
         }
         _map.Select(flightId);
@@ -277,13 +275,18 @@ public sealed partial class MainViewModel : ObservableObject
         if (_selection is not { } sel) return;
         if (!_byId.TryGetValue(sel.Id, out var flight))
         {
-            _selection = null;
-            _map.Select(null);
-            Details = new FlightDetails();
+            ClearSelection();
             return;
         }
         ShowTelemetry(sel.Details, flight);
         if (sel.Loaded) ShowProgress(sel, flight);
+    }
+
+    void ClearSelection()
+    {
+        _selection = null;
+        _map.Select(null);
+        Details = new FlightDetails();
     }
 
     void ShowTelemetry(FlightDetails d, Flight f)
