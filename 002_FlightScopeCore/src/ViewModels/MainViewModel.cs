@@ -65,19 +65,17 @@ public sealed partial class MainViewModel : ObservableObject
     [ObservableProperty] public partial string FlightCountText { get; set; } = "";
     [ObservableProperty] public partial string StatusText { get; set; } = nameof(FeedStatus.Connecting);
     [ObservableProperty] public partial string UpdatedText { get; set; } = "";
-    [ObservableProperty] public partial FeedStatus Status { get; set; }
 
     /// <summary>Set by the window while it is minimized: no polling then.</summary>
     [ObservableProperty] public partial bool Paused { get; set; }
 
-    partial void OnStatusChanged(FeedStatus value) => StatusText = value.ToString();
-    partial void OnPausedChanged(bool value) => Status = value ? FeedStatus.Paused : _feed;
+    partial void OnPausedChanged(bool value) => StatusText = (value ? FeedStatus.Paused : _feed).ToString();
     partial void OnWorldSortChanged(AirportSort value) => ShowWorld();
 
     void SetFeed(FeedStatus status)
     {
         _feed = status;
-        Status = Paused ? FeedStatus.Paused : status;
+        StatusText = (Paused ? FeedStatus.Paused : status).ToString();
     }
 
     /// <summary>The failures of a call that leave the program running: the server's answer, a rate
