@@ -20,6 +20,11 @@ public class MapTests
             Assert.NotEmpty(features);
             // Metres, not degrees: some coordinate lies far beyond ±180.
             Assert.Contains(features, f => Math.Abs(f.Extent!.MaxX) > 1_000_000 || Math.Abs(f.Extent.MinX) > 1_000_000);
+            // No ring or line crosses the antimeridian: such an edge would run across the whole map.
+            var lines = features.SelectMany(f => NetTopologySuite.Geometries.Utilities.LinearComponentExtracter
+                                                     .GetLines(((Mapsui.Nts.GeometryFeature)f).Geometry!));
+            Assert.Empty(lines.SelectMany(l => l.Coordinates.Zip(l.Coordinates.Skip(1)))
+                              .Where(e => Math.Abs(e.First.X - e.Second.X) > 20_037_509)); // half the world
         }
     }
 
