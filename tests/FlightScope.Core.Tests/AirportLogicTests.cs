@@ -146,10 +146,12 @@ public class AirportLogicTests
         [
             new() { Icao = "ZSFO", Name = "Sfora Field" }, new() { Icao = "KSFO", Iata = "SFO", Name = "San Francisco" },
             new() { Icao = "SFOX" }, new() { Icao = "SFO" }, new() { Icao = "EGLL", Name = "London Heathrow", City = "London" },
+            new() { Icao = "ASFO", City = "Sfoville" },
         ];
 
-        Assert.Equal(["SFO", "SFOX", "KSFO", "ZSFO"], AirportLogic.Search(list, " sfo ").Select(a => a.Icao));
+        Assert.Equal(["SFO", "SFOX", "KSFO", "ASFO", "ZSFO"], AirportLogic.Search(list, " sfo ").Select(a => a.Icao));
         Assert.Equal(["SFO", "SFOX"], AirportLogic.Search(list, "sfo", max: 2).Select(a => a.Icao));
+        Assert.Equal(["SFO", "SFOX", "KSFO"], AirportLogic.Search(list, "sfo", max: 3).Select(a => a.Icao)); // the exact IATA outranks names
         Assert.Empty(AirportLogic.Search(list, "Lo"));
         Assert.Equal(["EGLL"], AirportLogic.Search(list, "Lon").Select(a => a.Icao));
         Assert.Empty(AirportLogic.Search(list, "S"));

@@ -207,7 +207,8 @@ namespace FlightScope.Core.Airports
                 || (text.Length >= 3 && ((a.Name?.Contains(text, StringComparison.OrdinalIgnoreCase) ?? false)
                     || (a.City?.Contains(text, StringComparison.OrdinalIgnoreCase) ?? false)))))
                 .OrderBy(a => a.Icao.Equals(text, StringComparison.OrdinalIgnoreCase) ? 0
-                    : a.Icao.StartsWith(text, StringComparison.OrdinalIgnoreCase) ? 1 : 2)
+                    : a.Icao.StartsWith(text, StringComparison.OrdinalIgnoreCase) ? 1
+                    : (a.Iata?.Equals(text, StringComparison.OrdinalIgnoreCase) ?? false) ? 2 : 3)
                 .ThenBy(a => a.Icao, StringComparer.Ordinal) // total order
                 .Take(max).ToList();
         }
