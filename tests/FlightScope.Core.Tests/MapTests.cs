@@ -43,6 +43,9 @@ public class MapTests
         var labels = map.Features("DiagramLabelsNear").SelectMany(f => f.Styles.OfType<LabelStyle>().Select(l => l.GetLabelText(f)));
         Assert.Contains("10L", labels);
         Assert.Contains("28R", labels);
+        // Taxiways and gate symbols draw over the diagram's apron and terminal fills.
+        var layers = map.Map.Layers.Select(l => l.Name).ToList();
+        Assert.True(layers.IndexOf("DiagramDetail") > layers.IndexOf("Diagram"));
     }
 
     [Fact]

@@ -153,9 +153,9 @@ public sealed class MapController
 
         Map.CRS = "EPSG:3857";
         // Layers draw in list order, so the selection layer is topmost and satellite at the
-        // bottom. Detail is added before the diagram, so runways and surfaces paint over taxiways
-        // and gate symbols.
-        foreach (var l in new ILayer[] { _satellite, _land, _lakes, _borders, _vtLabels, _diagramDetail, _diagram, _labelsFar, _labelsMid, _labelsNear, _atc, _airports, _plan, _route, _flights, _selection })
+        // bottom. Detail is added after the diagram, so taxiways and gate symbols paint over the
+        // apron, terminal and runway fills.
+        foreach (var l in new ILayer[] { _satellite, _land, _lakes, _borders, _vtLabels, _diagram, _diagramDetail, _labelsFar, _labelsMid, _labelsNear, _atc, _airports, _plan, _route, _flights, _selection })
             Map.Layers.Add(l);
         ApplyTheme(true);
 
