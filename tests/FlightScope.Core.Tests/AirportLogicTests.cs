@@ -57,6 +57,10 @@ public class PlanLogicTests
         Assert.Equal(("BRINY", "OCEAN"), (ends.Origin!.Name, ends.Destination!.Name));
         Assert.True(double.IsNaN(ends.Origin.Lat));
         Assert.False(ends.OriginIsAirport || ends.DestinationIsAirport);
+
+        // An airport only at the end is the destination; the origin falls back to the first entry.
+        var toAirport = PlanLogic.Ends(new FlightPlan { Waypoints = ["BRINY", "SEAGL", "KLAX"] }, []);
+        Assert.Equal(("BRINY", false, "KLAX", true), (toAirport.Origin!.Name, toAirport.OriginIsAirport, toAirport.Destination!.Name, toAirport.DestinationIsAirport));
     }
 }
 

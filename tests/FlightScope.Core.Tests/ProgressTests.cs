@@ -32,6 +32,10 @@ public class ProgressTests
         Assert.Equal(Now + s.Eta!.Left, s.Eta.Arrival);
         Assert.Equal("Cruise", s.Phase);
         Assert.Equal("WP2", s.RemainingPath![1].Name);
+
+        // A plan that starts at a waypoint and whose only airport is its destination.
+        var fromWaypoint = FlightProgress.Summarize(State(36.0, -121.0, 450), Plan[1..], [], -1, Now);
+        Assert.Equal((ProgressState.Tracking, "WP1", "KLAX"), (fromWaypoint.State, fromWaypoint.Ends.Origin.Name, fromWaypoint.Ends.Destination.Name));
     }
 
     [Fact]

@@ -68,6 +68,8 @@ public static partial class PlanLogic
                  : fixes.Count > 0 ? fixes
                  : (plan.Waypoints ?? []).Select(n => new PlanFix(n, double.NaN, double.NaN)).ToList();
         int first = path.FindIndex(i => IsAirport(i.Name)), last = -1;
+        // An airport found only at the last of several entries is the destination, not the origin.
+        if (first > 0 && first == path.Count - 1) first = -1;
         // The search stops above the first airport, so the destination is never the origin entry;
         // with no airport at all the loop covers the whole path.
         for (int i = path.Count - 1; i > first && i >= 0; i--)

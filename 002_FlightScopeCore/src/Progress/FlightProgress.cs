@@ -150,10 +150,12 @@ public static partial class FlightProgress
         {
             if (IsAirportIdent(safe[i].Name)) { originIndex = i; break; }
         }
+        // An airport found only at the last of several fixes is the destination, not the origin.
+        if (originIndex > 0 && originIndex == safe.Count - 1) originIndex = -1;
         int destIndex = -1;
-        // The search stops above originIndex, so a plan with a single airport gives an origin but
-        // no destination. The destination then falls back to the last fix, and only when there are
-        // at least two fixes.
+        // The search stops above originIndex, so a plan with a single airport before its last fix
+        // gives an origin but no destination. The destination then falls back to the last fix,
+        // and only when there are at least two fixes.
         for (int i = safe.Count - 1; i > originIndex && i >= 0; i--)
         {
             if (IsAirportIdent(safe[i].Name)) { destIndex = i; break; }
