@@ -16,7 +16,7 @@ public static class VectorTileAeroway
         // Elements from every layer collect here first, because terminal classification needs all
         // gates and aprons of the tile before any building can be judged.
         var r = new List<DiagramElement>();
-        var p = new Pb(tile);
+        var p = new ProtobufReader(tile);
         try
         {
             while (p.More)
@@ -73,7 +73,7 @@ public static class VectorTileAeroway
 
     static void DecodeLayer(System.ReadOnlyMemory<byte> data, int z, int tx, int ty, List<DiagramElement> result)
     {
-        var p = new Pb(data);
+        var p = new ProtobufReader(data);
         string? layerName = null;
         // 4096 is used when the layer carries no extent field.
         uint extent = 4096u;
@@ -102,7 +102,7 @@ public static class VectorTileAeroway
         {
             try
             {
-                var f = new Pb(feat);
+                var f = new ProtobufReader(feat);
                 var tags = new List<uint>();
                 var geomCmds = new List<uint>();
                 int geomType = 0;
@@ -231,7 +231,7 @@ public static class VectorTileAeroway
     /// <summary>Reads an MVT value as text: string, int, uint and zigzag-encoded sint values; other value types yield null.</summary>
     internal static string? ValueString(System.ReadOnlyMemory<byte> data)
     {
-        var p = new Pb(data);
+        var p = new ProtobufReader(data);
         while (p.More)
         {
             var (fn, wt) = p.Key();
@@ -251,11 +251,11 @@ public static class VectorTileAeroway
     }
 
     /// <summary>Minimal protobuf reader — varints and length-delimited fields only.</summary>
-    internal sealed class Pb
+    internal sealed class ProtobufReader
     {
         System.ReadOnlyMemory<byte> buf;
         int pos;
-        public Pb(System.ReadOnlyMemory<byte> data) => buf = data;
+        public ProtobufReader(System.ReadOnlyMemory<byte> data) => buf = data;
         public bool More => pos < buf.Length;
 
         public ulong Varint()
@@ -289,7 +289,7 @@ public static class VectorTileAeroway
 
         public IEnumerable<uint> Packed()
         {
-            var p = new Pb(Bytes()); var list = new List<uint>();
+            var p = new ProtobufReader(Bytes()); var list = new List<uint>();
             while (p.More) list.Add((uint)p.Varint());
             return list;
         }

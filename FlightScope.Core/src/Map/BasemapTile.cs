@@ -34,7 +34,7 @@ public static class BasemapTile
         var lines = new Dictionary<BasemapKind, List<LineString>>();
         var places = new List<BasemapPart>();
 
-        var r = new Pb(tile);
+        var r = new ProtobufReader(tile);
         try
         {
             while (r.More)
@@ -71,7 +71,7 @@ public static class BasemapTile
         var keys = new List<string>(); var vals = new List<string>();
         var featurePayloads = new List<ReadOnlyMemory<byte>>();
 
-        var r = new Pb(data);
+        var r = new ProtobufReader(data);
         while (r.More)
         {
             var (field, wire) = r.Key();
@@ -101,7 +101,7 @@ public static class BasemapTile
         {
             try
             {
-                var f = new Pb(payload);
+                var f = new ProtobufReader(payload);
                 var tags = new List<uint>(); var geom = new List<uint>();
                 uint type = 0;
                 while (f.More)
