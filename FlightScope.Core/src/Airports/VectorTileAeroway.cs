@@ -55,10 +55,10 @@ public static class VectorTileAeroway
             }
             var b = Box(e);
             // Keep a building when it lies near a gate node, or when it is not tiny and overlaps an apron footprint.
-            var nearGate = gates.Any(g => g.Item1 >= b.MinX - 0.0008 && g.Item1 <= b.MaxX + 0.0008 && g.Item2 >= b.MinY - 0.0008 && g.Item2 <= b.MaxY + 0.0008);
+            var nearGate = gates.Any(g => g.Lat >= b.MinLat - 0.0008 && g.Lat <= b.MaxLat + 0.0008 && g.Lon >= b.MinLon - 0.0008 && g.Lon <= b.MaxLon + 0.0008);
             // Buildings whose box area is at most 3e-07 square degrees never qualify through an
             // apron, only through a nearby gate.
-            var overlapsApron = (b.MaxX - b.MinX) * (b.MaxY - b.MinY) > 3e-07 && footprints.Any(a => b.MinX <= a.MaxX && b.MaxX >= a.MinX && b.MinY <= a.MaxY && b.MaxY >= a.MinY);
+            var overlapsApron = (b.MaxLat - b.MinLat) * (b.MaxLon - b.MinLon) > 3e-07 && footprints.Any(a => b.MinLat <= a.MaxLat && b.MaxLat >= a.MinLat && b.MinLon <= a.MaxLon && b.MaxLon >= a.MinLon);
             // The building keeps its points and label; only its kind changes from the candidate
             // marker to Terminal.
             if (nearGate || overlapsApron) r.Add(e with { Kind = DiagramKind.Terminal });
@@ -69,7 +69,7 @@ public static class VectorTileAeroway
     /// <summary>
     /// Throws on an element with no points, so it relies on Flush never emitting an empty path.
     /// </summary>
-    static (double MinX, double MinY, double MaxX, double MaxY) Box(DiagramElement e) => (e.Points.Min(p => p.Item1), e.Points.Min(p => p.Item2), e.Points.Max(p => p.Item1), e.Points.Max(p => p.Item2));
+    static (double MinLat, double MinLon, double MaxLat, double MaxLon) Box(DiagramElement e) => (e.Points.Min(p => p.Lat), e.Points.Min(p => p.Lon), e.Points.Max(p => p.Lat), e.Points.Max(p => p.Lon));
 
     static void DecodeLayer(System.ReadOnlyMemory<byte> data, int z, int tx, int ty, List<DiagramElement> result)
     {

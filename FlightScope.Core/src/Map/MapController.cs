@@ -629,7 +629,7 @@ public sealed class MapController
             {
                 // A single malformed element throws, for example an empty point list, a ring that
                 // is too short or not closed, and the catch below skips only that element.
-                var pts = element.Points.Select(p => Merc(p.Item1, p.Item2)).ToArray();
+                var pts = element.Points.Select(p => Merc(p.Lat, p.Lon)).ToArray();
                 switch (element.Kind)
                 {
                     case DiagramKind.AirportName:
