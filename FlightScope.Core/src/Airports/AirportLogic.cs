@@ -68,13 +68,13 @@ namespace FlightScope.Core.Airports
                 foreach (var a in allAirports)
                 {
                     if (a is null || string.IsNullOrWhiteSpace(a.Icao)) continue;
-                    var isym = a.Icao.Trim().ToUpperInvariant();
-                    if (!seen.Add(isym)) continue;
+                    var icao = a.Icao.Trim().ToUpperInvariant();
+                    if (!seen.Add(icao)) continue;
                     double? alat = a.Latitude, alon = a.Longitude;
                     // Directory entries with both coordinates at exactly zero are treated as
                     // unknown, matching the ATC fallback above, which also ignores a 0,0 position.
                     if (alat == 0 && alon == 0) { alat = null; alon = null; }
-                    rows.Add(new WorldRow(isym, FirstNonEmpty(a.Name, isym), 0, 0, 0, "", alat, alon));
+                    rows.Add(new WorldRow(icao, FirstNonEmpty(a.Name, icao), 0, 0, 0, "", alat, alon));
                 }
             }
             // Every branch ends in an ordinal ICAO tiebreak, so equal counts always sort the same

@@ -172,9 +172,9 @@ public static class VectorTileAeroway
     /// <summary>Decodes MVT geometry commands into lat/lon paths (X right, Y down in tile pixels, converted back to web-mercator degrees). The third element is the shoelace area of a closed ring in tile coordinates: clockwise and positive, counter-clockwise and negative, holes negative; open paths have zero area.</summary>
     static List<(List<(double Lat, double Lon)> Pts, bool IsClosed, double SArea)> Geometry(List<uint> g, uint extent, int z, int tx, int ty)
     {
-        var origins = new PathBuilder { extent = extent, z = z, tx = tx, ty = ty };
-        origins.parts = new List<(List<(double Lat, double Lon)>, bool, double)>();
-        origins.cur = new List<(int X, int Y)>();
+        var builder = new PathBuilder { extent = extent, z = z, tx = tx, ty = ty };
+        builder.parts = new List<(List<(double Lat, double Lon)>, bool, double)>();
+        builder.cur = new List<(int X, int Y)>();
         int x = 0, y = 0, ci = 0;
         while (ci < g.Count)
         {
@@ -185,20 +185,20 @@ public static class VectorTileAeroway
             {
                 // Every MoveTo starts a new open path, so a MultiPoint yields one single-point
                 // path for each point.
-                for (int i = 0; i < n && ci + 1 < g.Count; i++) { origins.Flush(false); x += Zig(g[ci++]); y += Zig(g[ci++]); origins.cur.Add((x, y)); }
+                for (int i = 0; i < n && ci + 1 < g.Count; i++) { builder.Flush(false); x += Zig(g[ci++]); y += Zig(g[ci++]); builder.cur.Add((x, y)); }
             }
             else if (cmd == 2)
             {
                 // Cursor coordinates are cumulative deltas carried across paths, as MVT requires;
                 // the loop stops early if a pair of parameters is missing.
-                for (int i = 0; i < n && ci + 1 < g.Count; i++) { x += Zig(g[ci++]); y += Zig(g[ci++]); origins.cur.Add((x, y)); }
+                for (int i = 0; i < n && ci + 1 < g.Count; i++) { x += Zig(g[ci++]); y += Zig(g[ci++]); builder.cur.Add((x, y)); }
             }
-            else if (cmd == 7) origins.Flush(true);
+            else if (cmd == 7) builder.Flush(true);
             else break;
         }
         // Emits any trailing path that no ClosePath ended, as an open path with zero area.
-        origins.Flush(false);
-        return origins.parts;
+        builder.Flush(false);
+        return builder.parts;
     }
 
     /// <summary>Converts an MVT tile pixel back to web-mercator lat/lon.</summary>
@@ -218,9 +218,9 @@ public static class VectorTileAeroway
         int x = (int)System.Math.Floor((lon + 180) / 360 * n);
         // Clamping keeps tan and sec finite, with the result near the web-mercator edge.
         double latRad = System.Math.Clamp(lat, -85.05, 85.05) * System.Math.PI / 180;
-        int yy = (int)System.Math.Floor((1 - System.Math.Log(System.Math.Tan(latRad) + 1 / System.Math.Cos(latRad)) / System.Math.PI) / 2 * n);
+        int y = (int)System.Math.Floor((1 - System.Math.Log(System.Math.Tan(latRad) + 1 / System.Math.Cos(latRad)) / System.Math.PI) / 2 * n);
         // Clamping also pulls longitudes outside -180..180 back to the edge tiles.
-        return (System.Math.Clamp(x, 0, (int)n - 1), System.Math.Clamp(yy, 0, (int)n - 1));
+        return (System.Math.Clamp(x, 0, (int)n - 1), System.Math.Clamp(y, 0, (int)n - 1));
     }
 
     /// <summary>

@@ -117,8 +117,8 @@ public sealed class FlightScopeApi : IDisposable
         var fetched = DateTimeOffset.UtcNow;
         // The fetched time is the server's stamp when it parses; otherwise the local receive time
         // is used, so a missing header never hides the result.
-        if (resp.Headers.TryGetValues("X-FlightScope-Fetched-At", out var poly) &&
-            DateTimeOffset.TryParse(poly.FirstOrDefault(), out var when)) fetched = when;
+        if (resp.Headers.TryGetValues("X-FlightScope-Fetched-At", out var stamps) &&
+            DateTimeOffset.TryParse(stamps.FirstOrDefault(), out var when)) fetched = when;
         return new ApiResult<T>(envelope.Result, fetched, stale);
     }
 

@@ -20,7 +20,7 @@ public sealed record BasemapPart(BasemapKind Kind, Geometry Geometry, string? Na
 /// </summary>
 public static class BasemapTile
 {
-    static readonly GeometryFactory F = new();
+    static readonly GeometryFactory Factory = new();
     const double R = 20037508.342789244;
     static readonly HashSet<string> Layers = new()
     {
@@ -54,10 +54,10 @@ public static class BasemapTile
         var parts = new List<BasemapPart>();
         foreach (var (kind, list) in polys)
             if (list.Count > 0)
-                parts.Add(new BasemapPart(kind, F.CreateMultiPolygon(list.ToArray())));
+                parts.Add(new BasemapPart(kind, Factory.CreateMultiPolygon(list.ToArray())));
         foreach (var (kind, list) in lines)
             if (list.Count > 0)
-                parts.Add(new BasemapPart(kind, F.CreateMultiLineString(list.ToArray())));
+                parts.Add(new BasemapPart(kind, Factory.CreateMultiLineString(list.ToArray())));
         parts.AddRange(places);
         return parts;
     }
@@ -184,15 +184,15 @@ public static class BasemapTile
                 {
                     // The English name wins when it is present; blank or whitespace-only names
                     // fall back to the plain name, and a feature with neither is dropped.
-                    var nm = !string.IsNullOrWhiteSpace(nameEn) ? nameEn : name;
-                    if (string.IsNullOrWhiteSpace(nm) || parts.Count == 0) continue;
+                    var placeName = !string.IsNullOrWhiteSpace(nameEn) ? nameEn : name;
+                    if (string.IsNullOrWhiteSpace(placeName) || parts.Count == 0) continue;
                     // A place takes only the first point of its first part; a multipoint place
                     // yields a single label.
                     var p = parts[0].pts[0];
                     places.Add(new BasemapPart(BasemapKind.Place,
-                        F.CreatePoint(new Coordinate(u.ox + p.x * u.scale,
-                                                     u.oy - p.y * u.scale)),
-                        nm.Trim(), int.TryParse(rank, out int rk) ? rk : 99, cls));
+                        Factory.CreatePoint(new Coordinate(u.ox + p.x * u.scale,
+                                                           u.oy - p.y * u.scale)),
+                        placeName.Trim(), int.TryParse(rank, out int rk) ? rk : 99, cls));
                     continue;
                 }
 
@@ -205,7 +205,7 @@ public static class BasemapTile
                     var holes = new List<LinearRing>();
                     void Emit()
                     {
-                        if (shell != null) list.Add(F.CreatePolygon(shell, holes.ToArray()));
+                        if (shell != null) list.Add(Factory.CreatePolygon(shell, holes.ToArray()));
                         shell = null; holes = new List<LinearRing>();
                     }
                     foreach (var (pts, area) in parts)
@@ -213,7 +213,7 @@ public static class BasemapTile
                         // A ring with fewer than four points (three distinct plus the closing
                         // repeat) cannot form a LinearRing and is skipped.
                         if (pts.Count < 4) continue;
-                        var ls = F.CreateLinearRing(u.To(pts));
+                        var ls = Factory.CreateLinearRing(u.To(pts));
                         // A positive area starts a new shell and closes the previous polygon; a
                         // negative or zero area is a hole of the current shell, and holes seen
                         // before any shell are dropped.
@@ -236,7 +236,7 @@ public static class BasemapTile
                     foreach (var (pts, _) in parts)
                     {
                         if (pts.Count < 2) continue;
-                        list.Add(F.CreateLineString(u.To(pts)));
+                        list.Add(Factory.CreateLineString(u.To(pts)));
                     }
                 }
             }
@@ -277,7 +277,7 @@ public static class BasemapTile
             int ax = ring[i].x, ay = ring[i].y, bx = ring[i + 1].x, by = ring[i + 1].y;
             if (Border(ring[i], ring[i + 1]))
             {
-                if (run.Count >= 2) list.Add(F.CreateLineString(map(run)));
+                if (run.Count >= 2) list.Add(Factory.CreateLineString(map(run)));
                 run = new List<(int x, int y)>();
             }
             else
@@ -290,7 +290,7 @@ public static class BasemapTile
         }
         // A run that reaches the ring's end is emitted here; a shoreline crossing the ring's start
         // point comes out as two lines.
-        if (run.Count >= 2) list.Add(F.CreateLineString(map(run)));
+        if (run.Count >= 2) list.Add(Factory.CreateLineString(map(run)));
     }
 
     /// <summary>Decode MVT geometry commands into parts (tile units) with

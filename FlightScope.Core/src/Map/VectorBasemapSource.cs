@@ -19,7 +19,7 @@ public sealed class VectorBasemapSource : ILocalTileSource
     const int Size = 512;
 
     readonly AerowayTileClient _client;
-    readonly BasemapPalette _p;
+    readonly BasemapPalette _palette;
     int _rendered;
 
     public const int Scale = 2;
@@ -30,7 +30,7 @@ public sealed class VectorBasemapSource : ILocalTileSource
     public VectorBasemapSource(AerowayTileClient client, BasemapPalette palette)
     {
         _client = client;
-        _p = palette;
+        _palette = palette;
         Schema = new GlobalSphericalMercator(0, 18);
     }
 
@@ -38,7 +38,7 @@ public sealed class VectorBasemapSource : ILocalTileSource
 
     public string Name => "OpenFreeMap";
 
-    public bool Dark => _p.Dark;
+    public bool Dark => _palette.Dark;
 
     public int Rendered => _rendered;
 
@@ -85,7 +85,7 @@ public sealed class VectorBasemapSource : ILocalTileSource
 
         using var bmp = new SKBitmap(Size, Size, SKColorType.Rgba8888, SKAlphaType.Premul);
         using var canvas = new SKCanvas(bmp);
-        canvas.Clear(_p.Land);   // the land fills every pixel; no sea layer needed
+        canvas.Clear(_palette.Land);   // the land fills every pixel; no sea layer needed
 
         using var stroke = new SKPaint { IsAntialias = true, StrokeCap = SKStrokeCap.Round, StrokeJoin = SKStrokeJoin.Round };
         using var dash = SKPathEffect.CreateDash(new[] { 8f, 6f }, 0);
@@ -117,7 +117,7 @@ public sealed class VectorBasemapSource : ILocalTileSource
             // changing for an empty path.
             if (!any) continue;
 
-            stroke.Color = _p.Color(part.Kind);
+            stroke.Color = _palette.Color(part.Kind);
             if (BasemapPalette.IsArea(part.Kind))
             {
                 stroke.Style = SKPaintStyle.Fill;

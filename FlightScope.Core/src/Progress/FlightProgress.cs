@@ -409,7 +409,7 @@ public static partial class FlightProgress
         {
             // Distance from the first track point to the aircraft. The 0,0 fallback only applies
             // when position is null, and that result is discarded below.
-            double? firstLat = route?.FirstOrDefault(p => double.IsFinite(p.Latitude)) is { } p0
+            double? fromStart = route?.FirstOrDefault(p => double.IsFinite(p.Latitude)) is { } p0
                 ? DistanceNm(p0.Latitude, p0.Longitude,
                              position?.Lat ?? 0, position?.Lng ?? 0) : (double?)null;
             return new ProgressSummary
@@ -418,7 +418,7 @@ public static partial class FlightProgress
                 Ends = ends,
                 EnRoute = enRoute,
                 Profile = profile,
-                FromStartNm = position != null ? firstLat : (double?)null,
+                FromStartNm = position != null ? fromStart : (double?)null,
                 Phase = flight != null ? FlightPhase(flight) : null,
             };
         }
