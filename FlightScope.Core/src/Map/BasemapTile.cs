@@ -90,11 +90,11 @@ public static class BasemapTile
         // The tile's side in metres is the Web Mercator circumference (2·R) divided by 2^z; one
         // tile unit is that over extent. At z=0, extent 4096, one unit is about 9784 m.
         int tiles = 1 << z;
-        double scale = 40075016.68557849 / tiles / extent;
+        double scale = 2 * R / tiles / extent;
         // Origin is the tile's top-left corner in Web Mercator metres; y grows downward in tile
         // units, so it is subtracted from oy.
-        double ox = -20037508.342789244 + tx * 2 * R / tiles,
-               oy = 20037508.342789244 - ty * 2 * R / tiles,
+        double ox = -R + tx * 2 * R / tiles,
+               oy = R - ty * 2 * R / tiles,
                tol = extent / 512.0;
 
         foreach (var payload in featurePayloads)

@@ -27,7 +27,7 @@ public static partial class FlightProgress
                 + Math.Cos(ToRad(aLat)) * Math.Cos(ToRad(bLat)) * Math.Pow(Math.Sin(dLng / 2), 2);
         // Math.Min(1, …) stops a value just over 1 from rounding into Asin and producing NaN for
         // nearly antipodal points.
-        return 2 * 3440.065 * Math.Asin(Math.Min(1, Math.Sqrt(s)));
+        return 2 * EarthRadiusNm * Math.Asin(Math.Min(1, Math.Sqrt(s)));
     }
 
     /// Initial bearing in degrees True, 0..<360.
@@ -197,7 +197,7 @@ public static partial class FlightProgress
         double total = cum[^1];
         // The negated test also rejects a NaN total. A plan shorter than 1 NM cannot give a
         // meaningful percentage.
-        if (!(total >= 1)) return null;
+        if (!(total >= MinPlanNm)) return null;
 
         // Nearest leg at or after the hint if within 15 NM of the global nearest, else the global nearest.
         (int seg, SegmentProjection proj)? best = null, near = null;
