@@ -122,8 +122,8 @@ public static class VectorTileAeroway
                     var k = (int)tags[i] < keys.Count ? keys[(int)tags[i]] : null;
                     var v = (int)tags[i + 1] < values.Count ? values[(int)tags[i + 1]] : null;
                     if (k == "class") cls = v;
-                    else if (k == "ref") refTag = string.IsNullOrWhiteSpace(v) ? null : v!.Trim();
-                    else if ((k == "name_en" || (k == "name" && airportName == null))) airportName = string.IsNullOrWhiteSpace(v) ? airportName : v!.Trim();
+                    else if (k == "ref") refTag = string.IsNullOrWhiteSpace(v) ? null : v.Trim();
+                    else if ((k == "name_en" || (k == "name" && airportName == null))) airportName = string.IsNullOrWhiteSpace(v) ? airportName : v.Trim();
                 }
                 foreach ((var pts, bool isClosed, double sArea) in Geometry(geomCmds, extent, z, tx, ty))
                 {
@@ -157,12 +157,12 @@ public static class VectorTileAeroway
                     {
                         // Helipads skip the point-count checks below, so a single-point helipad is
                         // kept.
-                        result.Add(new DiagramElement(kind!.Value, pts, geomType == 3, "H"));
+                        result.Add(new DiagramElement(kind.Value, pts, geomType == 3, "H"));
                         continue;
                     }
                     if (geomType == 3 && pts.Count < 4) continue;
                     if (geomType == 2 && pts.Count < 2) continue;
-                    result.Add(new DiagramElement(kind!.Value, pts, geomType == 3, refTag));
+                    result.Add(new DiagramElement(kind.Value, pts, geomType == 3, refTag));
                 }
             }
             catch (System.Exception) { /* one bad feature must never throw */ }

@@ -131,10 +131,9 @@ public static class BasemapTile
                         case "brunnel": brunnel = v; break;
                     }
                 }
-                string t = layerName;
 
                 // ---- classify ----
-                BasemapKind? kind = t switch
+                BasemapKind? kind = layerName switch
                 {
                     "water" when type == 3 =>
                         BasemapKind.Water,
@@ -142,7 +141,7 @@ public static class BasemapTile
                         BasemapKind.Residential,
                     "landuse" or "park" when type == 3 && (cls == "park" || cls == "cemetery" ||
                         cls == "national_park" || cls == "nature_reserve" || cls == "protected_area" ||
-                        t == "park") => BasemapKind.Park,
+                        layerName == "park") => BasemapKind.Park,
                     "landcover" when type == 3 && (cls == "wood" || cls == "grass") =>
                         BasemapKind.Wood,
                     "waterway" when (type == 2 && (cls == "river" || cls == "canal")) ||

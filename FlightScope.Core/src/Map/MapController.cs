@@ -503,7 +503,7 @@ public sealed class MapController
             {
                 var casing = new GeometryFeature(((GeometryFeature)f).Geometry);
                 casing.Styles.Add(_trailCasing);
-                return (IFeature)casing;
+                return casing;
             }).ToList().Concat(features).ToList();
         }
         _route.Features = features;
@@ -856,7 +856,7 @@ public sealed class MapController
                 var (x, y) = SphericalMercator.FromLonLat(a.Lon, a.Lat);
                 var point = new PointFeature(x, y);
                 point.Styles.Add(_atcStyle);
-                return (IFeature)point;
+                return point;
             })
             .ToList();
         _atc.FeaturesWereModified();

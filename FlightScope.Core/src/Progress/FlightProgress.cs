@@ -102,7 +102,7 @@ public static partial class FlightProgress
         var raw = new List<Fix>();
         void Walk(IEnumerable<FlightScope.Core.Api.FlightPlanItem>? list)
         {
-            foreach (var it in list ?? (IEnumerable<FlightScope.Core.Api.FlightPlanItem>)Array.Empty<FlightScope.Core.Api.FlightPlanItem>())
+            foreach (var it in list ?? Array.Empty<FlightScope.Core.Api.FlightPlanItem>())
             {
                 var loc = it?.Location;
                 // A location of exactly 0,0 is treated as "no coordinates" and skipped. Non-finite
@@ -222,7 +222,7 @@ public static partial class FlightProgress
         if (chosen.proj.AlongNm >= chosen.proj.LengthNm - 0.05 && fi < fixes.Count - 1) fi++;
         var nextFix = fi < fixes.Count ? fixes[fi] : null;
 
-        var result = new ProgressResult
+        return new ProgressResult
         {
             Percent = Math.Clamp(flown / total * 100, 0, 100),
             FlownNm = flown,
@@ -235,7 +235,6 @@ public static partial class FlightProgress
             NextFixNm = nextFix == null ? null : DistanceNm(p, nextFix),
             NextFixBearing = nextFix == null ? null : BearingDeg(p.Lat, p.Lng, nextFix.Lat, nextFix.Lng),
         };
-        return result;
     }
 
     /// The part of the plan still to fly (aircraft → rest of plan) for the orange
@@ -379,9 +378,8 @@ public static partial class FlightProgress
         // The scale has a floor of 1000 ft, so a flight that stays on the ground does not divide
         // by zero.
         double top = Math.Max(maxAlt, 1000);
-        var spanMs = span;
         var pts = ds.Select(p => new ProfilePoint(
-                                      (p.d!.Value - t0).TotalMilliseconds / spanMs,
+                                      (p.d!.Value - t0).TotalMilliseconds / span,
                                       Math.Max(0, p.alt) / top))
                     .ToList();
         return new AltitudeProfile(pts, cruiseAlt, cruiseAlt / top, maxAlt);
@@ -397,10 +395,10 @@ public static partial class FlightProgress
     {
         // A missing flight or a non-finite latitude means there is no position.
         LatLng? position = flight is null || !double.IsFinite(flight.Latitude)
-            ? (LatLng?)null
+            ? null
             : new LatLng(flight.Latitude, flight.Longitude);
         double speed = flight?.Speed ?? 0;
-        var ends = PlanEnds(fixes ?? (IReadOnlyList<Fix>)Array.Empty<Fix>());
+        var ends = PlanEnds(fixes ?? Array.Empty<Fix>());
         var enRoute = TimeEnRoute(route!, now, HistoryCap);
         var profile = BuildAltitudeProfile(route!, 80);
 
@@ -411,14 +409,14 @@ public static partial class FlightProgress
             // when position is null, and that result is discarded below.
             double? fromStart = route?.FirstOrDefault(p => double.IsFinite(p.Latitude)) is { } p0
                 ? DistanceNm(p0.Latitude, p0.Longitude,
-                             position?.Lat ?? 0, position?.Lng ?? 0) : (double?)null;
+                             position?.Lat ?? 0, position?.Lng ?? 0) : null;
             return new ProgressSummary
             {
                 State = ProgressState.NoPlan,
                 Ends = ends,
                 EnRoute = enRoute,
                 Profile = profile,
-                FromStartNm = position != null ? fromStart : (double?)null,
+                FromStartNm = position != null ? fromStart : null,
                 Phase = flight != null ? FlightPhase(flight) : null,
             };
         }
