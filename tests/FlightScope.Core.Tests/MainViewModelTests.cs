@@ -4,7 +4,7 @@ using static FlightScope.Core.Tests.LoopbackApi;
 
 namespace FlightScope.Core.Tests;
 
-/// <summary>The jobs through MainViewModel with the real FlightScopeApi against the loopback API.</summary>
+/// <summary>The program's work through MainViewModel with the real FlightScopeApi against the loopback API.</summary>
 public class MainViewModelTests
 {
     [Fact]

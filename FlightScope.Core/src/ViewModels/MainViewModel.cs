@@ -12,8 +12,9 @@ namespace FlightScope.Core.ViewModels;
 
 /// <summary>
 /// The main window's state: it owns the session's data, polls the live feed and drives the
-/// <see cref="MapController"/>, so every job runs here and the window only hosts the map control.
-/// Async members continue on the caller's context, so bound collections change on its thread.
+/// <see cref="MapController"/>, so the program's work runs here and the window only hosts the
+/// map control. Async members continue on the caller's context, so bound collections change on
+/// its thread.
 /// </summary>
 public sealed partial class MainViewModel : ObservableObject
 {
@@ -90,7 +91,7 @@ public sealed partial class MainViewModel : ObservableObject
         catch (Exception e) when (IsFailure(e)) { return default; }
     }
 
-    // ---- Jobs 1 and 2: sessions and the live feed ----
+    // ---- Sessions and the live feed ----
 
     /// <summary>Loads the basemap, attaches the vector basemap and polls once.</summary>
     public async Task StartAsync(CancellationToken ct = default)
@@ -193,7 +194,7 @@ public sealed partial class MainViewModel : ObservableObject
     string AircraftName(Flight f) =>
         f.LiveryId is { } id && _liveries.TryGetValue(id, out var l) ? l.AircraftName ?? "" : "";
 
-    // ---- Job 4: the selected flight ----
+    // ---- The selected flight ----
 
     /// <summary>What belongs to one selection; answers for an older selection land in its own
     /// <see cref="FlightDetails"/>, which is no longer shown.</summary>
@@ -339,7 +340,7 @@ public sealed partial class MainViewModel : ObservableObject
         d.Profile = s.Profile;
     }
 
-    // ---- Job 5: the ATC directory ----
+    // ---- The ATC directory ----
 
     void ShowAtc(List<AtcFacility> atc)
     {
@@ -363,7 +364,7 @@ public sealed partial class MainViewModel : ObservableObject
         _map.SetAtc(AtcAirports.Select(a => (a.Latitude, a.Longitude)));
     }
 
-    // ---- Job 7: the World list ----
+    // ---- The World list ----
 
     void ShowWorld()
     {
@@ -379,7 +380,7 @@ public sealed partial class MainViewModel : ObservableObject
                      .Select(r => (r.Icao, r.Lat!.Value, r.Lon!.Value, r.Total, r.HasAtc)),
         Airport.HasAirport && _airportAt is { } at ? (Airport.Icao, at.Lat, at.Lon) : null);
 
-    // ---- Job 6: airport details ----
+    // ---- Airport details ----
 
     /// <summary>Opens an airport (from an ATC row, a World row, a search choice or the map): its
     /// details, ATIS, controllers and traffic; the map flies there and marks it. Null closes it.</summary>
@@ -456,7 +457,7 @@ public sealed partial class MainViewModel : ObservableObject
         a.OutboundHeader = $"Outbound ({outbound.Count:N0})";
     }
 
-    // ---- Job 3: search ----
+    // ---- Search ----
 
     /// <summary>Suggestions for the search text: flights by callsign or pilot, then airports.
     /// Nothing below two characters.</summary>
@@ -488,7 +489,7 @@ public sealed partial class MainViewModel : ObservableObject
         await SelectFlightAsync(suggestion.FlightId);
     }
 
-    // ---- Job 8: the airport diagram and place names ----
+    // ---- The airport diagram and place names ----
 
     async void OnViewportChanged(object? sender, ViewportChangedEventArgs e)
     {
