@@ -1,10 +1,10 @@
 namespace FlightScope.Core.Airports;
 
+/// <summary>
+/// Orderings offered for airport lists.
+/// </summary>
 public enum AirportSort
 {
-    /// <summary>
-    /// Orderings offered for airport lists.
-    /// </summary>
     Busiest,
     Inbound,
     Outbound,

@@ -3,11 +3,11 @@ namespace FlightScope.Core.Airports;
 /// <summary>
 /// One feature kind the airport diagram renderer draws.
 /// </summary>
+/// <remarks>
+/// Members appear in the diagram decoder's output.
+/// </remarks>
 public enum DiagramKind
 {
-    /// <summary>
-    /// Members appear in the diagram decoder's output.
-    /// </summary>
     Runway,
     Taxiway,
     Apron,

@@ -1,11 +1,11 @@
 namespace FlightScope.Core.Progress;
 
 /// <summary>Progress state of a tracked flight.</summary>
+/// <remarks>
+/// Where a tracked flight stands against its plan.
+/// </remarks>
 public enum ProgressState
 {
-    /// <summary>
-    /// Where a tracked flight stands against its plan.
-    /// </summary>
     Tracking,
     NoPlan,
     ShortPlan,

@@ -1,10 +1,10 @@
 namespace FlightScope.Core.ViewModels;
 
+/// <summary>
+/// State of the live data feed.
+/// </summary>
 public enum FeedStatus
 {
-    /// <summary>
-    /// State of the live data feed.
-    /// </summary>
     Connecting,
     Live,
     Cached,
